@@ -317,7 +317,7 @@ internal static class HostMenu
         return false;
     }
 
-    private static void Toast(string title, string message, NotificationType type)
+    internal static void Toast(string title, string message, NotificationType type)
     {
         Notifier.Send(new Notification
         {
@@ -335,7 +335,7 @@ internal static class HostMenu
         SpawnNamed(BotNames.Next(name => Mod.Instance is not null && Mod.Instance.IsNameTaken(name)));
     }
 
-    private static void SpawnNamed(string name)
+    internal static void SpawnNamed(string name)
     {
         if (!DoppelBridge.Available)
         {

@@ -77,7 +77,7 @@ internal static class Possession
         return true;
     }
 
-    private static MethodInfo? FindTeleport(Type rigType)
+    internal static MethodInfo? FindTeleport(Type rigType)
     {
         var candidates = rigType.GetMethods(Any)
             .Where(m => m.Name == "Teleport"
@@ -110,7 +110,7 @@ internal static class Possession
         return best;
     }
 
-    private static void Call(MethodInfo method, object rig, Vector3 position)
+    internal static void Call(MethodInfo method, object rig, Vector3 position)
     {
         var parameters = method.GetParameters();
         var args = new object?[parameters.Length];
