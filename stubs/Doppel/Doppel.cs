@@ -24,7 +24,7 @@ public static class BotManager
     {
         var rig = new GameObject(name).AddComponent<RigManager>();
         var near = Player.RigManager?.transform.position ?? default;
-        rig.transform.position = near + new Vector3(2 + 2 * (_spawned++ % 8), 0, 3);
+        rig.transform.position = near + new Vector3(2 + 2 * _spawned++, 0, 3);
         Bots[name] = new Bot(rig);
         return true;
     }
