@@ -393,10 +393,13 @@ internal static class HostMenu
     private static void RemoveAll()
     {
         if (!RequireOwner()) return;
-        // Tracked bots are forgotten before Doppel removes them. The success toast is shown
-        // whatever the bridge call returns.
+        // Tracked bots are forgotten only once Doppel has removed them, so a failed call keeps them.
+        if (!DoppelBridge.Call("RemoveAllBots"))
+        {
+            Toast("Remove failed", "See the MelonLoader log for Doppel's method list.", Kind("Error"));
+            return;
+        }
         Mod.Instance?.ForgetAllBots();
-        DoppelBridge.Call("RemoveAllBots");
         Toast("Bots removed", "All Doppel bots removed.", Kind("Success"));
     }
 }

@@ -112,7 +112,7 @@ public class Mod : MelonMod
             + ". Lost: " + string.Join(", ", _lost.Keys.DefaultIfEmpty("none")) + ".";
 
     /// <summary>
-    /// Forgets every name and expectation before Doppel removes the bots, so none counts as lost.
+    /// Forgets every name and expectation once Doppel has removed the bots, so none counts as lost.
     /// </summary>
     public void ForgetAllBots()
     {

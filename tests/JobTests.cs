@@ -294,6 +294,13 @@ public class JobTests
     [Fact]
     public void RemoveAllBotsLeavesNothingToComeBack()
     {
+        Spawn();
+        var kept = Bots.Keys.Single();
+        Bots["Broken"] = new ThirdEyeBonelabMod.Bots.Bot(null); // Doppel throws while removing
+        Press("Remove all bots", "Show bots");
+        Assert.False(Shown("Bots removed"));
+        Assert.Contains(kept, Said);
+        Bots.Remove("Broken");
         Press("Keep bots alive");
         Spawn("Spawn 3 bots");
         Press("Remove all bots");
