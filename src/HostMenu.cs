@@ -57,10 +57,10 @@ internal static class HostMenu
 
         for (int i = 0; i < 5; i++)
         {
-            var timeName = BotNames.Next(n => Mod.Instance.IsNameTaken(n));
+            var name = BotNames.Next(n => Mod.Instance.IsNameTaken(n));
             // The delay is i * 2 s, so the five bots arrive at 0, 2, 4, 6 and 8 s. Each name is
             // checked against taken names when it is picked, not when the bot arrives.
-            Mod.Instance.Schedule(timeName, i * 2f);
+            Mod.Instance.Schedule(name, i * 2f);
         }
         Toast("Bot party", "5 bots will trickle in over the next few seconds.", Kind("Information"));
     }
