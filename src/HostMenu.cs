@@ -233,11 +233,7 @@ internal static class HostMenu
         _botPage ??= _fun!.CreatePage("Pick a bot", Color.red);
 
         foreach (var name in bots)
-        {
-            // Each button captures its own copy of the bot name for its callback.
-            string picked = name;
-            _botPage.CreateFunction(picked, Color.white, () => DoPossess(picked));
-        }
+            _botPage.CreateFunction(name, Color.white, () => DoPossess(name));
         Menu.OpenPage(_botPage);
     }
 
