@@ -88,8 +88,8 @@ internal static class Possession
         var best = candidates.FirstOrDefault();
         if (best == null)
         {
-            // The name filter runs on the whole signature string, so a parameter type such as
-            // Vector3 containing "Position" in its name also matches.
+            // The name filter runs on the whole signature string, so a method whose parameter
+            // type has "Position" in its name also matches.
             var names = rigType.GetMethods(Any)
                 .Select(m => m.Name + "(" + string.Join(", ",
                     m.GetParameters().Select(p => p.ParameterType.Name)) + ")")
